@@ -1,0 +1,14 @@
+namespace Telerik.Security.Permissions
+{
+    /// <summary>
+    /// The rights granted and denied to a role on a secured object.
+    /// </summary>
+    public interface IAccessPermisson
+    {
+        string Role { get; }
+
+        int Grant { get; }
+
+        int Deny { get; }
+    }
+}
