@@ -5,8 +5,6 @@ namespace Telerik.Security.Permissions
     /// </summary>
     public interface IAccessPermisson
     {
-        string Role { get; }
-
         int Grant { get; }
 
         int Deny { get; }

@@ -9,6 +9,14 @@ namespace Telerik.Security.Tests
     {
         private readonly DefaultSecurityProvider provider = Host.Fresh("Security");
 
+        private Permission JoinStoredPermission(Item item, Transaction tran)
+        {
+            provider.SetPermissions(item, 1, 0, "AppRoles", "Editors");
+            Permission permission = (Permission)provider.GetPermission(item, "AppRoles", "editors");
+            tran.Join(permission);
+            return permission;
+        }
+
         [Fact]
         public void VariablesAreKeptPerApplicationAndGlobally()
         {
@@ -47,10 +55,8 @@ namespace Telerik.Security.Tests
         public void AFailedCommitWritesNothingAndRestoresTheFields()
         {
             Item item = new Item();
-            provider.SetPermissions(item, 1, 0, "AppRoles", "Editors");
-            Permission permission = (Permission)provider.GetPermission(item, "AppRoles", "editors");
             Transaction tran = new Transaction();
-            tran.Join(permission);
+            Permission permission = JoinStoredPermission(item, tran);
             permission.Grant = 7;
             permission.Role = new string('r', 251);
 
@@ -71,10 +77,8 @@ namespace Telerik.Security.Tests
         public void DeleteRemovesTheRowAtCommit()
         {
             Item item = new Item();
-            provider.SetPermissions(item, 1, 0, "AppRoles", "Editors");
-            Permission permission = (Permission)provider.GetPermission(item, "AppRoles", "editors");
             Transaction tran = new Transaction();
-            tran.Join(permission);
+            Permission permission = JoinStoredPermission(item, tran);
             permission.Delete();
             tran.Commit();
 
