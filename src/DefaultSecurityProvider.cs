@@ -280,11 +280,11 @@ namespace Telerik.Security.Data
                                     }
 
                                     // A child's bits that matched the old parent value are cleared
-                                    // by the XOR, then the new parent bits are ORed in. Example:
+                                    // by the mask, then the new parent bits are ORed in. Example:
                                     // old 0b0110, child 0b0111, new 0b1000 gives 0b0001 | 0b1000 =
                                     // 0b1001, so only the child's own extra bit survives.
-                                    p.Grant = oldGrant ^ p.Grant | newGrant;
-                                    p.Deny = oldDeny ^ p.Deny | newDeny;
+                                    p.Grant = p.Grant & ~oldGrant | newGrant;
+                                    p.Deny = p.Deny & ~oldDeny | newDeny;
 
                                     // Recursion passes the parent's old and new masks unchanged,
                                     // not this child's, so every descendant that inherits is
@@ -484,7 +484,9 @@ where
                             }
                             catch
                             {
-                                // failed to convert
+                                // failed to convert: the error is passed on and SchemaVersion is
+                                // not recorded, so the migration runs again on the next start
+                                throw;
                             }
                             finally
                             {

@@ -1,4 +1,5 @@
 using System;
+using Mono.Data.Sqlite;
 using Telerik.Security.Data;
 using Xunit;
 
@@ -37,13 +38,17 @@ namespace Telerik.Security.Tests
             Host.Sql("SecurityUpgrade", "delete from sf_SecVariables;"
                 + "create table sf_SecPermission (Application, Role, ItemType, ObjectID, [Grant], [Deny]);"
                 + "create table sf_PagePermissions (Role, PageID, [Grant], [Deny]);"
-                + "create table sf_GlobalPermissions (Application, Role, [Grant], [Deny]);"
-                + "create table sf_CmsVariables (Application, [Name], [Value]);" + oldRows);
+                + "create table sf_GlobalPermissions (Application, Role, [Grant], [Deny]);" + oldRows);
             const string oldCount = "select (select count(*) from sf_SecPermission) + (select count(*) from sf_PagePermissions) + (select count(*) from sf_GlobalPermissions)";
 
             // Without a SchemaVersion the database is new: upgraded, but nothing is migrated.
             Host.Start("SecurityUpgrade", null).SetVariable("SchemaVersion", "1616", true);
             Assert.Equal(3, Count("SecurityUpgrade", oldCount));
+
+            // A failed migration is reported and runs again on the next start.
+            Assert.Throws<SqliteException>(() => Host.Start("SecurityUpgrade", null));
+            Assert.Equal("1616", Host.Sql("SecurityUpgrade", "select Value from sf_SecVariables where Name = 'SchemaVersion'"));
+            Host.Sql("SecurityUpgrade", "create table sf_CmsVariables (Application, [Name], [Value])");
 
             DefaultSecurityProvider provider = Host.Start("SecurityUpgrade", null);
             Guid root = new Guid((string)Host.Sql("SecurityUpgrade", "select Value from sf_CmsVariables where Name = 'SecurityRootID'"));

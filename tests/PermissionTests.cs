@@ -40,6 +40,7 @@ namespace Telerik.Security.Tests
             Item underLocked = new Item(locked);
 
             provider.SetPermissions(parent, 6, 0, "AppRoles", "Editors");
+            Item late = new Item(parent);
             provider.SetPermissions(child, 7, 0, "AppRoles", "Editors");
             provider.SetPermissions(parent, 8, 0, "AppRoles", "Editors");
 
@@ -47,6 +48,8 @@ namespace Telerik.Security.Tests
             // (8); its own extra bit (1) stays.
             Assert.Equal(9, Grant(child, "editors"));
             Assert.Equal(9, Grant(grandchild, "editors"));
+            // A child without a row gets the new value and none of the old.
+            Assert.Equal(8, Grant(late, "editors"));
             Assert.Equal(-1, Grant(locked, "editors"));
             Assert.Equal(-1, Grant(underLocked, "editors"));
         }
