@@ -66,7 +66,7 @@ namespace Telerik.Security.Data{
     #region Property changed events
     public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
     public virtual void FirePropertyChanged(string propertyName) {
-      OdbClassHelper.PropertyChanged(PropertyChanged, (IOdbClass)this, propertyName);
+      OdbClassHelper.PropertyChanged(PropertyChanged, this, propertyName);
     }
     #endregion
 
