@@ -397,12 +397,12 @@ serInfo.SetValue("Deny", this, IntegerValueAttribute.ValueToDS(_fld__Deny), Inte
 			public PrimaryKey(ObKey key)
 			:base(key)
 			{
-				object[] d = key.Keys();
-				f__Application = (string)d[0];
-				f__RoleProvider = (string)d[1];
-				f__Role = (string)d[2];
-				f__ItemType = (string)d[3];
-				f__ObjectID = (System.Guid)d[4];
+				object[] keys = key.Keys();
+				f__Application = (string)keys[0];
+				f__RoleProvider = (string)keys[1];
+				f__Role = (string)keys[2];
+				f__ItemType = (string)keys[3];
+				f__ObjectID = (System.Guid)keys[4];
 			}
 
 			public PrimaryKey(OdbDataProvider _provider, DBNull _null)
@@ -425,13 +425,13 @@ serInfo.SetValue("Deny", this, IntegerValueAttribute.ValueToDS(_fld__Deny), Inte
 
 			public override object[] Keys()
 			{
-				object[] d = new object[5];
-				d[0] = f__Application;
-				d[1] = f__RoleProvider;
-				d[2] = f__Role;
-				d[3] = f__ItemType;
-				d[4] = f__ObjectID;
-				return d;
+				object[] keys = new object[5];
+				keys[0] = f__Application;
+				keys[1] = f__RoleProvider;
+				keys[2] = f__Role;
+				keys[3] = f__ItemType;
+				keys[4] = f__ObjectID;
+				return keys;
 			}
 		}
 #endregion
