@@ -482,16 +482,12 @@ where
                                     cmd.ExecuteNonQuery();
                                 }
                             }
-                            catch
-                            {
-                                // failed to convert: the error is passed on and SchemaVersion is
-                                // not recorded, so the migration runs again on the next start
-                                throw;
-                            }
                             finally
                             {
                                 // The borrowed connection is returned to the provider whether or
-                                // not the migration succeeded.
+                                // not the migration succeeded. A failed migration's error is passed
+                                // on and SchemaVersion is not recorded, so it runs again on the
+                                // next start.
                                 sqlProvider.ReleaseConnection(conn);
                             }
                         }
